@@ -439,7 +439,7 @@ namespace SfaServices
         private void WriteErrLog(String errLogInfo)
         {
             //错误信息写入日志
-            string LogPath = System.AppDomain.CurrentDomain.BaseDirectory + @"ServiceLog.txt";
+            string LogPath = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, @"ServiceLog.txt");
             // Append mode creates ServiceLog.txt next to the executable if it is missing.
             FileStream ErrLog = new FileStream(LogPath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
             StreamWriter writer = new StreamWriter(ErrLog);
