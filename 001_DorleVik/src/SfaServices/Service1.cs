@@ -81,7 +81,6 @@ namespace SfaServices
                 OpenVcard(); 
                 //启动
                 tChannel.Enabled = true;
-                // This message is written even when OpenVcard logged a failure and returned early.
                 WriteErrLog("硬件启动成功...");
             }
             catch (Exception e)
@@ -192,7 +191,7 @@ namespace SfaServices
                 intervalOper.Timeout = 120000;
                 string s = "";
                 StringBuilder sb = new StringBuilder();
-                StringBuilder f = new StringBuilder(0, 500);
+                StringBuilder f = new StringBuilder(32, 500);
                 StringBuilder p = new StringBuilder();
                 // Row index i is also the channel number passed to the card and the service, so
                 // rows must stay in channel order.
@@ -230,8 +229,8 @@ namespace SfaServices
                         {
                             DT_channel.Rows[i]["ringCount"] = Vcard.TvcGetRingCount(i).ToString();
 
-                            // The caller ID is read into f with a limit of 32 characters. f itself
-                            // was created with a 500-character maximum.
+                            // The caller ID is read into f with a limit of 32 characters, the
+                            // capacity f was created with.
                             int r = Vcard.TvcGetCallerId(i, f, 32);
                             r.ToString();
                             DT_channel.Rows[i]["CallerID"] = f.ToString();
@@ -303,15 +302,15 @@ namespace SfaServices
                             {
                                 Vcard.TvcClrCallerIdBuf(i);
                             }
-                            // recTimeLong and recSize are parsed with Convert.ToInt32, so they
-                            // must hold numbers at this point.
+                            // recTimeLong and recSize are still "" when the call was never
+                            // recorded, and then count as 0.
                             s = intervalOper.updatePhoneType(Vcard.TvcGetChState(i), VcardType.StrToInt(DT_channel.Rows[i]["recFile"].ToString(), 0),
                                                                 DT_channel.Rows[i]["recFile"].ToString(),
                                                                 DT_channel.Rows[i]["DTMFCode"].ToString(),
                                                                 DT_channel.Rows[i]["CallID"].ToString(),
-                                                                Convert.ToInt32(DT_channel.Rows[i]["recTimeLong"].ToString()),
+                                                                VcardType.StrToInt(DT_channel.Rows[i]["recTimeLong"].ToString(), 0),
                                                                 i.ToString(),
-                                                                Convert.ToInt32(DT_channel.Rows[i]["recSize"].ToString()));
+                                                                VcardType.StrToInt(DT_channel.Rows[i]["recSize"].ToString(), 0));
                             if (s != "")
                             {
                                 WriteErrLog("通道:" + (i + 1).ToString() + "保存通道记录状态时出现错误,错误原因:" + s);
@@ -325,8 +324,10 @@ namespace SfaServices
                             DT_channel.Rows[i]["recTimer"] = "";
                             DT_channel.Rows[i]["recFile"] = "";
                             // Resetting Exec to "0" and clearing the recording fields lets the
-                            // next ring on this channel start a new call record.
+                            // next ring on this channel start a new call record; clearing CallID
+                            // closes the call once, not on every tick in state "3".
                             DT_channel.Rows[i]["Exec"] = "0";
+                            DT_channel.Rows[i]["CallID"] = "";
                             DT_channel.Rows[i]["ChCounter"] = "";
                             DT_channel.Rows[i]["recTimeLong"] = "";
                             DT_channel.Rows[i]["recSize"] = "";
@@ -348,13 +349,12 @@ namespace SfaServices
             // AppPath comes from the service and is used as the folder for recording files.
             AppPath = intervalOper.getPath();
             int CHMaxCount = 0;
-            // A non-zero result means the driver failed to load. The table then stays without
-            // rows, so every polling pass does nothing.
+            // A non-zero result means the driver failed to load, and the start fails with this
+            // message.
             if (Vcard.TvcLoadDrvA() != 0)
             {
                 //初始化失败
-                WriteErrLog("初始化硬件失败，请检查驱动程序是否已安装或相关硬件设备是否已正常连接!" + MaxDtChannel.ToString());
-                return;
+                throw new Exception("初始化硬件失败，请检查驱动程序是否已安装或相关硬件设备是否已正常连接!" + MaxDtChannel.ToString());
             }
             CHMaxCount = Vcard.TvcGetTotalCh(); //获取实际的通道数
             // Columns are added only when at least one channel exists.
