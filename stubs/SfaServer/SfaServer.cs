@@ -33,7 +33,7 @@ namespace SfaServer
         private HttpListener listener;
         private string recordFolder;
         private int sensitivity;
-        // What the service has told it; lock the server to read these.
+        // What the service has told it, each request as the line printed for it; lock the server to read these.
         public List<string> Requests = new List<string>();
         public List<Call> Calls = new List<Call>();
         public Dictionary<int, string> States = new Dictionary<int, string>();
@@ -122,7 +122,6 @@ namespace SfaServer
         {
             string name = call.LocalName;
             object result = null;
-            Requests.Add(name);
             if (name == "getPath")
             {
                 result = recordFolder;
@@ -180,6 +179,7 @@ namespace SfaServer
                 result = "sync success: group " + Arg(call, "groupId") + ", " + Calls.Count + " calls";
                 name += " group=" + Arg(call, "groupId") + " -> " + result;
             }
+            Requests.Add(name);
             Console.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + name);
             return result;
         }

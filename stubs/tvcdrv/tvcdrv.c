@@ -74,6 +74,7 @@ static int valid(int ch) { return ch >= 0 && ch < total; }
 int TvcLoadDrvA(void)
 {
     int i;
+    memset(chs, 0, sizeof chs);
     for (i = 0; i < MAXCH; i++)
         chs[i].since = time(NULL);
     total = readLines();
