@@ -20,6 +20,7 @@ namespace SfaServices
         private IntervalPhone.IntervalOp intervalOper;
         private bool CHANNEL_FLAG;
         private string AppPath;
+        private Random recRandom;
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
@@ -56,6 +57,9 @@ namespace SfaServices
             MaxDtChannel = 500;
             DT_channel = new DataTable();
             intervalOper = new IntervalPhone.IntervalOp();
+            // One generator for all recording names: two made in the same instant would give the
+            // same numbers, and two channels would record into one file.
+            recRandom = new Random();
             InitializeComponent();
         }
         protected override void OnStart(string[] args)
@@ -172,15 +176,18 @@ namespace SfaServices
         {
             // While the flag is set, the whole pass is skipped rather than queued, so a slow pass
             // means that later ticks are dropped.
-            if (CHANNEL_FLAG == true)
-            {
-                return;
-            }
             // Ticks come from a System.Timers.Timer every 200 ms on pool threads, and a web call
             // here can block for up to 120000 ms. This flag makes any tick that starts while a
-            // pass is still running return at once. The finally block below always clears it, even
-            // when a call throws.
-            CHANNEL_FLAG = true;   //锁定
+            // pass is still running return at once; the lock makes its check and set one step.
+            // The finally block below always clears it, even when a call throws.
+            lock (DT_channel)
+            {
+                if (CHANNEL_FLAG == true)
+                {
+                    return;
+                }
+                CHANNEL_FLAG = true;   //锁定
+            }
             try
             {
                 // The phone service address is taken from the sync address by swapping the last
@@ -257,7 +264,7 @@ namespace SfaServices
                                 // The file name is the date plus a random number, e.g. "20240101"
                                 // + "12345" + ".wav". It is appended directly to AppPath, so
                                 // AppPath must end with a path separator.
-                                string filename = sst.ToString("yyyyMMdd") + new Random().Next().ToString() + ".wav";
+                                string filename = sst.ToString("yyyyMMdd") + recRandom.Next().ToString() + ".wav";
                                 DT_channel.Rows[i]["recFile"] = filename;
                                 Vcard.TvcStartFileRecord(i, AppPath + filename, "");
                             }
