@@ -3,9 +3,9 @@
 # ./start.sh [channel file]   (without one: run/lines.txt, two idle channels unless it exists)
 set -e
 cd "$(dirname "$0")"
-dotnet build -v q 002_ServiceLauncher/src/ServiceLauncher.csproj
+dotnet build -v q ServiceLauncher/ServiceLauncher.csproj
 dotnet build -v q stubs/SfaServer/SfaServer.csproj
-BIN=$PWD/002_ServiceLauncher/src/bin/Debug/net48
+BIN=$PWD/ServiceLauncher/bin/Debug/net48
 gcc -shared -fPIC -o "$BIN/libtvcdrv.so" stubs/tvcdrv/tvcdrv.c
 mkdir -p run
 LINES=${1:-run/lines.txt}
