@@ -127,7 +127,7 @@ namespace SfaServices
         }
 
         //数据同步    
-        private void t_Elapsed(object e, System.Timers.ElapsedEventArgs o)
+        private void t_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             try
             {
@@ -144,35 +144,35 @@ namespace SfaServices
                     //已经过放，未到开同步时间
                     return;
                 }
-                IntervalSfa.Interval q;
-                string t;
+                IntervalSfa.Interval sync;
+                string reply;
                 if (ConfigurationSettings.AppSettings["SFAInterval"].Trim() != "")
                 {
-                    q = new SfaServices.IntervalSfa.Interval();
-                    q.Url = ConfigurationSettings.AppSettings["SFAInterval"].Trim();
+                    sync = new SfaServices.IntervalSfa.Interval();
+                    sync.Url = ConfigurationSettings.AppSettings["SFAInterval"].Trim();
                     // The timeout is 6000000 ms, about 100 minutes, to allow for a long sync.
-                    q.Timeout = 6000000;
-                    t = q.GetData("GROUP_ID", "PASSWORD");
-                    if (t.IndexOf("success") > 0 || t.IndexOf("sussess") > 0)
+                    sync.Timeout = 6000000;
+                    reply = sync.GetData("GROUP_ID", "PASSWORD");
+                    if (reply.IndexOf("success") > 0 || reply.IndexOf("sussess") > 0)
                     {
-                        WriteErrLog("自动同步服务:" + t);
+                        WriteErrLog("自动同步服务:" + reply);
                     }
-                    q = null;
+                    sync = null;
                 }
             }
-            catch (Exception s)
+            catch (Exception ex)
             {
                 // Any exception, including a missing or unparseable setting, is only logged. The
                 // timer keeps firing.
-                WriteErrLog("导入配置文件出错,请重新检查配置文件!错误信息:" + s.Message);
+                WriteErrLog("导入配置文件出错,请重新检查配置文件!错误信息:" + ex.Message);
             }
         }
         //通道状态
-        private void tChannel_Elapsed(object e, System.Timers.ElapsedEventArgs o)
+        private void tChannel_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            SetTongdaoCouent();
+            PollChannels();
         }
-        public void SetTongdaoCouent()
+        public void PollChannels()
         {
             // While the flag is set, the whole pass is skipped rather than queued, so a slow pass
             // means that later ticks are dropped.
@@ -196,10 +196,9 @@ namespace SfaServices
                 // segment, it is used unchanged.
                 intervalOper.Url = ConfigurationSettings.AppSettings["SFAInterval"].Trim().Replace(@"SynUserService.asmx", @"phoneservices/phoneinterval.asmx");
                 intervalOper.Timeout = 120000;
-                string s = "";
-                StringBuilder sb = new StringBuilder();
-                StringBuilder f = new StringBuilder(32, 500);
-                StringBuilder p = new StringBuilder();
+                string saveError = "";
+                StringBuilder callerId = new StringBuilder(32, 500);
+                StringBuilder dtmf = new StringBuilder();
                 // Row index i is also the channel number passed to the card and the service, so
                 // rows must stay in channel order.
                 for (int i = 0; i < DT_channel.Rows.Count; i++)
@@ -236,11 +235,10 @@ namespace SfaServices
                         {
                             DT_channel.Rows[i]["ringCount"] = Vcard.TvcGetRingCount(i).ToString();
 
-                            // The caller ID is read into f with a limit of 32 characters, the
-                            // capacity f was created with.
-                            int r = Vcard.TvcGetCallerId(i, f, 32);
-                            r.ToString();
-                            DT_channel.Rows[i]["CallerID"] = f.ToString();
+                            // The caller ID is read into callerId with a limit of 32 characters,
+                            // the capacity callerId was created with.
+                            Vcard.TvcGetCallerId(i, callerId, 32);
+                            DT_channel.Rows[i]["CallerID"] = callerId.ToString();
                             if (DT_channel.Rows[i]["Exec"].ToString() == "0")  //是否执行，如果是执行 ，不执行
                             {
                                 DT_channel.Rows[i]["Exec"] = "1";
@@ -278,11 +276,11 @@ namespace SfaServices
                             // Digits read with the flag set to true are appended after removing
                             // '#', '*' and 'D'. The card buffer is then cleared so the same digits
                             // are not read again.
-                            if (Vcard.TvcGetDtmfStr(i, p, true) > 0)
+                            if (Vcard.TvcGetDtmfStr(i, dtmf, true) > 0)
                             {
-                                if (VcardType.IsNumber(p))
+                                if (VcardType.IsNumber(dtmf))
                                 {
-                                    DT_channel.Rows[i]["DTMFCode"] = DT_channel.Rows[i]["DTMFCode"].ToString() + p.ToString().Replace("#", "").Replace("*", "").Replace("D", "").Trim().ToString();
+                                    DT_channel.Rows[i]["DTMFCode"] = DT_channel.Rows[i]["DTMFCode"].ToString() + dtmf.ToString().Replace("#", "").Replace("*", "").Replace("D", "").Trim();
                                 }
                                 Vcard.TvcClrRxDtmfBuf(i);
                             }
@@ -311,16 +309,16 @@ namespace SfaServices
                             }
                             // recTimeLong and recSize are still "" when the call was never
                             // recorded, and then count as 0.
-                            s = intervalOper.updatePhoneType(Vcard.TvcGetChState(i), VcardType.StrToInt(DT_channel.Rows[i]["recFile"].ToString(), 0),
+                            saveError = intervalOper.updatePhoneType(Vcard.TvcGetChState(i), VcardType.StrToInt(DT_channel.Rows[i]["recFile"].ToString(), 0),
                                                                 DT_channel.Rows[i]["recFile"].ToString(),
                                                                 DT_channel.Rows[i]["DTMFCode"].ToString(),
                                                                 DT_channel.Rows[i]["CallID"].ToString(),
                                                                 VcardType.StrToInt(DT_channel.Rows[i]["recTimeLong"].ToString(), 0),
                                                                 i.ToString(),
                                                                 VcardType.StrToInt(DT_channel.Rows[i]["recSize"].ToString(), 0));
-                            if (s != "")
+                            if (saveError != "")
                             {
-                                WriteErrLog("通道:" + (i + 1).ToString() + "保存通道记录状态时出现错误,错误原因:" + s);
+                                WriteErrLog("通道:" + (i + 1).ToString() + "保存通道记录状态时出现错误,错误原因:" + saveError);
                             }
 
                             Vcard.TvcClearRingCount(i);
@@ -409,12 +407,12 @@ namespace SfaServices
                 {
                     // One polling pass runs first so that oldState and the other fields are filled
                     // before the snapshot is sent to systemState.
-                    SetTongdaoCouent();
+                    PollChannels();
                     intervalOper.systemState(ds);
                 }
                 catch (Exception e)
                 {
-                    WriteErrLog("InintSystem-003-保存通道当前状态时出现错误,错误原因:" + e.Message.ToString());
+                    WriteErrLog("InintSystem-003-保存通道当前状态时出现错误,错误原因:" + e.Message);
                     // If the snapshot fails, the DTMF sensitivity settings below are not applied.
                     return;
                 }
@@ -422,7 +420,7 @@ namespace SfaServices
                 //设置铃音
                 try
                 {
-                    System.Data.DataTable d_lmd = intervalOper.getLingMinDu();
+                    System.Data.DataTable sensitivity = intervalOper.getLingMinDu();
                     // The table returned by getLingMinDu must have at least one row per channel.
                     // Row i1, column 0 gives the sensitivity for channel i1.
                     for (int i1 = 0; i1 < CHMaxCount; i1++)
@@ -431,13 +429,13 @@ namespace SfaServices
                         {
                             //通道没有故障进行设置
                             Vcard.TvcSetRxDtmfDWLDT(i1, 1);
-                            Vcard.TvcSetRxDtmfSensitive(i1, Convert.ToInt32(d_lmd.Rows[i1][0].ToString()));
+                            Vcard.TvcSetRxDtmfSensitive(i1, Convert.ToInt32(sensitivity.Rows[i1][0].ToString()));
                         }
                     }
                 }
                 catch (Exception e)
                 {
-                    WriteErrLog("设置铃音失败:" + e.Message.ToString());
+                    WriteErrLog("设置铃音失败:" + e.Message);
                 }
             }
         }
